@@ -208,8 +208,8 @@ public class Player : MonoBehaviour
 
         footsteps[0] = indoorSteps;
         footsteps[1] = plasticSteps;
-        footsteps[2] = structureSteps;
-        footsteps[3] = earthSteps;
+        footsteps[2] = earthSteps;
+        footsteps[3] = structureSteps;
         footsteps[4] = waterSteps;
 
         indoor[0] = true;

@@ -166,11 +166,10 @@ public class Pooler : MonoBehaviour
         // throws.
         for(int i = 0; i < 18; i++)
         {
-            floorTVRenderTextures.Enqueue(new RenderTexture(128, 128, 0, RenderTextureFormat.ARGB32));
-            // Peek returns the oldest texture, not the one just enqueued, so only the first
-            // texture ends up configured.
-            floorTVRenderTextures.Peek().filterMode = FilterMode.Bilinear;
-            floorTVRenderTextures.Peek().wrapMode = TextureWrapMode.Repeat;
+            RenderTexture floorTexture = new RenderTexture(128, 128, 0, RenderTextureFormat.ARGB32);
+            floorTexture.filterMode = FilterMode.Bilinear;
+            floorTexture.wrapMode = TextureWrapMode.Repeat;
+            floorTVRenderTextures.Enqueue(floorTexture);
         }
     }
 
@@ -249,6 +248,6 @@ public class Pooler : MonoBehaviour
     }
     public static void ReturnSceneThing(SceneThing st)
     {
-        sceneThingTextPools[st.poolIndex].Enqueue(st);
+        sceneThingPools[st.poolIndex].Enqueue(st);
     }
 }

@@ -371,9 +371,7 @@ public class Room : MonoBehaviour {
         for (int i = 0; i < channels; i++) {
 			tvScreenMaterials[i] = new Material(tvScreenMaterial);
 			tvScreenMaterials[i].SetFloat("_Channel", i);
-			// This writes to the template, not to the copy made above. Copies made in earlier
-			// passes of this loop do not get the value.
-			tvScreenMaterial.SetFloat("_TilesPerSide", TelevisionGenerator.instance.channelsPerTextureSide);
+			tvScreenMaterials[i].SetFloat("_TilesPerSide", TelevisionGenerator.instance.channelsPerTextureSide);
 
 		}
 

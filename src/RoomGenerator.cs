@@ -701,7 +701,7 @@ public class RoomGenerator : MonoBehaviour
             // Stacks at most two televisions per spot. The first is raised by 0.5 and the second
             // by a further 3.0 (0.5 + 2.5). After the second, the spot moves to a new random
             // offset within the same cell.
-            while (roomRand.nextValue < televisionChance && TVCount < numberOfTelevisionsPerRoom)
+            while (roomRand.nextValue < televisionChance && TVCount < numberOfTv)
             {
                 pos.y += 0.5f + TVOnAtPositionCount * 2.5f;
                 televisions[roomBeingGeneratedNum][TVCount].Place(pos);
@@ -1948,9 +1948,8 @@ public class RoomGenerator : MonoBehaviour
 
     public Color shiftColSmall(ColorHSL c)
     {
-        // The downward hue shift is always exactly 0.05, because its range has equal ends. Values
-        // are not wrapped or clamped here.
-        c.h = roomRand.nextBool ? c.h + roomRand.Range(0.05f, 0.1f) : c.h - roomRand.Range(0.05f, 0.05f);
+        // Values are not wrapped or clamped here.
+        c.h = roomRand.nextBool ? c.h + roomRand.Range(0.05f, 0.1f) : c.h - roomRand.Range(0.05f, 0.1f);
         c.s = roomRand.nextBool ? c.s + roomRand.Range(0.05f, 0.1f) : c.s - roomRand.Range(0.05f, 0.1f);
         c.l = roomRand.nextBool ? c.l + roomRand.Range(0.05f, 0.1f) : c.l - roomRand.Range(0.05f, 0.1f);
         return (Color)c;
@@ -2932,8 +2931,8 @@ public class RoomGenerator : MonoBehaviour
     }
 
     /// <summary>
-    /// Clears a 3-6 by 3-6 block on floors from floorStart up to, but not including, floorEnd. When
-    /// floorStart &gt;= floorEnd, nothing is cleared.
+    /// Clears a 3-6 by 3-6 block on floors from floorStart toward floorEnd, up or down, not including
+    /// floorEnd. When floorStart == floorEnd, nothing is cleared.
     /// </summary>
     void SquareDelete()
     {
@@ -2945,7 +2944,7 @@ public class RoomGenerator : MonoBehaviour
         int floorStart = roomRand.Range(0, numberOfFloors);
         int floorEnd = roomRand.Range(0, numberOfFloors);
 
-        for (int floor = floorStart; floor < floorEnd; floor += (floorStart < floorEnd) ? 1 : -1)
+        for (int floor = floorStart; floor != floorEnd; floor += (floorStart < floorEnd) ? 1 : -1)
         {
             for (int cx = x; cx < x + xSize; cx++)
             {
