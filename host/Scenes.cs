@@ -45,7 +45,7 @@ public static class Scenes
 
     // ------------------------------------------------------------------ launcher, splash, palette
 
-    static void BuildLauncher()
+    public static void BuildLauncher()
     {
         Make("Timer").AddComponent<Timer>();
         Make("EventSystem");
@@ -67,7 +67,7 @@ public static class Scenes
         launcher.blanker = Make("Blanker", canvas).AddComponent<CanvasGroup>();
     }
 
-    static void BuildSplash()
+    public static void BuildSplash()
     {
         Make("Timer").AddComponent<Timer>();
         Transform canvas = Make("Canvas").transform;
@@ -80,7 +80,7 @@ public static class Scenes
         splash.waitTime = 1;
     }
 
-    static void BuildPalette()
+    public static void BuildPalette()
     {
         Make("Camera").AddComponent<Camera>();
         CreatePalette tool = Make("Palette").AddComponent<CreatePalette>();
@@ -99,7 +99,7 @@ public static class Scenes
 
     // ------------------------------------------------------------------ game
 
-    static void BuildGame()
+    public static void BuildGame()
     {
         Make("Timer").AddComponent<Timer>();
         Make("TelevisionRenderer").AddComponent<TelevisionRenderer>();

@@ -81,8 +81,10 @@ namespace UnityEngine
 
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.ARGB32) { }
 
+        /// <summary>Render textures start clamped at their edges.</summary>
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
+            wrapMode = TextureWrapMode.Clamp;
             this.width = width;
             this.height = height;
             this.depth = depth;

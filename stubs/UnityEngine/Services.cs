@@ -20,6 +20,12 @@ namespace UnityEngine
         public static float time { get { return (float)s_Time; } }
         public static float realtimeSinceStartup { get { return (float)s_Realtime; } }
 
+        internal static void Reset()
+        {
+            s_Time = s_Realtime = 0;
+            timeScale = 1f;
+        }
+
         internal static void Advance()
         {
             unscaledDeltaTime = Engine.FrameTime;
