@@ -256,11 +256,18 @@ public class GameTests : IClassFixture<GameScene>
         Assert.False(moving.gameObject.activeSelf);
         Assert.True(settled.gameObject.activeSelf);
 
+        // A channel sound the filters can be seen to pass on: the host's clips are silent.
+        TelevisionChannel channelOfSet = room.tvStation.channels[settled.channelNum];
+        AudioClip tone = AudioClip.Create("Tone", 44100, 1, 44100, false);
+        tone.SetData(Enumerable.Repeat(0.5f, 44100).ToArray(), 0);
+        channelOfSet.audioClips = new[] { tone };
+
         GameScene.PlacePlayer(settled.transform.position + Vector3.right * 3);
         Play.Frames(1);
+        Assert.True(Play.Until(() => channelOfSet.audioData.Any(sample => sample > 0), 30));
         TelevisionAudio sound = Object.FindObjectsOfType<TelevisionAudio>().Single(a => a.enabled && a.transform.position == settled.transform.position);
         Assert.True(sound.audioSource.isPlaying);
-        AudioSource channel = room.tvStation.channels[settled.channelNum].GetComponent<AudioSource>();
+        AudioSource channel = channelOfSet.GetComponent<AudioSource>();
         Assert.True(channel.enabled && channel.isPlaying);
 
         GameScene.PlacePlayer(settled.transform.position + Vector3.right * 20);

@@ -78,7 +78,7 @@ namespace UnityEngine
         {
             List<Action<float[], int>> filters = new List<Action<float[], int>>();
             foreach (Component c in gameObject.components)
-                if (c is MonoBehaviour b && b.enabled && !b.destroyed && b.messages != null && b.messages.audioFilterRead != null)
+                if (c is MonoBehaviour b && !b.destroyed && b.messages != null && b.messages.audioFilterRead != null)
                     filters.Add(b.messages.audioFilterRead);
             if (filters.Count == 0) return;
             float[] block = new float[BlockLength];

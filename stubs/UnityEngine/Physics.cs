@@ -237,8 +237,6 @@ namespace UnityEngine
             ignoredLayers[layer2, layer1] = ignore;
         }
 
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) { return ignoredLayers[layer1, layer2]; }
-
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
         {
             return Cast(origin, direction, 0f, maxDistance, layerMask, null, out RaycastHit hit);

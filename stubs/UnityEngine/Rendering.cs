@@ -74,8 +74,6 @@ namespace UnityEngine
         /// <summary>The target that ReadPixels reads from.</summary>
         public static RenderTexture active;
 
-        public int depth;
-        public RenderTextureFormat format;
         public bool useMipMap;
         public bool generateMips = true;
 
@@ -87,8 +85,6 @@ namespace UnityEngine
             wrapMode = TextureWrapMode.Clamp;
             this.width = width;
             this.height = height;
-            this.depth = depth;
-            this.format = format;
         }
     }
 
@@ -180,7 +176,7 @@ namespace UnityEngine
             set { m_Triangles = (int[])value.Clone(); }
         }
 
-        public int vertexCount { get { return m_Vertices.Length; } }
+        internal int vertexCount { get { return m_Vertices.Length; } }
         public Bounds bounds { get { return m_Bounds; } }
 
         internal override Object CloneAsset()
@@ -193,7 +189,7 @@ namespace UnityEngine
             return copy;
         }
 
-        public void RecalculateBounds()
+        void RecalculateBounds()
         {
             m_Bounds = new Bounds();
             for (int i = 0; i < m_Vertices.Length; i++)
