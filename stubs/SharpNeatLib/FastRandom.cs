@@ -1,5 +1,5 @@
 // Stand-in for SharpNeatLib.Maths.FastRandom, written from the scripts' calls: a fast seedable
-// generator (xorshift128, its state filled from the seed by a splitmix step) with the draws they use.
+// generator (the stand-ins' xorshift128) with the draws they use.
 using System;
 using UnityEngine;
 
@@ -9,41 +9,16 @@ namespace SharpNeatLib.Maths
     {
         const double UIntToUnit = 1.0 / (1.0 + uint.MaxValue);
 
-        uint x, y, z, w;
+        readonly Xorshift128 generator = new Xorshift128();
 
         public FastRandom() : this(0) { }
 
         public FastRandom(int seed) { Reinitialise(seed); }
 
         /// <summary>The same seed always gives the same sequence.</summary>
-        public void Reinitialise(int seed)
-        {
-            ulong s = (ulong)(uint)seed;
-            x = Mix(ref s);
-            y = Mix(ref s);
-            z = Mix(ref s);
-            w = Mix(ref s);
-            if ((x | y | z | w) == 0) w = 1;
-        }
+        public void Reinitialise(int seed) { generator.Seed(seed); }
 
-        static uint Mix(ref ulong state)
-        {
-            state += 0x9E3779B97F4A7C15UL;
-            ulong r = state;
-            r = (r ^ (r >> 30)) * 0xBF58476D1CE4E5B9UL;
-            r = (r ^ (r >> 27)) * 0x94D049BB133111EBUL;
-            return (uint)((r ^ (r >> 31)) >> 16);
-        }
-
-        uint NextUInt()
-        {
-            uint t = x ^ (x << 11);
-            x = y;
-            y = z;
-            z = w;
-            w = w ^ (w >> 19) ^ t ^ (t >> 8);
-            return w;
-        }
+        uint NextUInt() { return generator.Next(); }
 
         /// <summary>0 up to, not including, upperBound.</summary>
         public int Next(int upperBound)

@@ -38,8 +38,8 @@ namespace UnityEngine
     /// <summary>A xorshift128 generator, seeded from one int.</summary>
     public static class Random
     {
+        static readonly Xorshift128 generator = new Xorshift128();
         static int s_Seed;
-        static uint x, y, z, w;
 
         static Random() { seed = 0; }
 
@@ -49,22 +49,11 @@ namespace UnityEngine
             set
             {
                 s_Seed = value;
-                x = (uint)value;
-                y = x * 1812433253u + 1u;
-                z = y * 1812433253u + 1u;
-                w = z * 1812433253u + 1u;
+                generator.Seed(value);
             }
         }
 
-        static uint Next()
-        {
-            uint t = x ^ (x << 11);
-            x = y;
-            y = z;
-            z = w;
-            w = w ^ (w >> 19) ^ t ^ (t >> 8);
-            return w;
-        }
+        static uint Next() { return generator.Next(); }
 
         /// <summary>0 to 1, both included.</summary>
         public static float value { get { return (Next() & 0x7FFFFF) / 8388607f; } }
