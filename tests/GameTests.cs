@@ -89,12 +89,17 @@ public class GameTests : IClassFixture<GameScene>
         Assert.Same(start, TelevisionGenerator.mainStation.stationRoom);
 
         Portal door = GameScene.LinkedPortal(start);
+        Material surface = door.GetComponent<MeshRenderer>().material;
         int slot = System.Array.IndexOf(start.roomPortals, door);
         Room neighbour = door.targetPortal.room;
         Assert.Same(start.connectedRooms[slot], neighbour);
         Assert.Same(neighbour.roomPortals[Room.ReversePortalIndex(slot)], door.targetPortal);
 
         Assert.True(GameScene.WalkThrough(door));
+        // The door showed the far side through a pooled camera; the player now stands at the far
+        // door, which takes one to show the room left behind.
+        Assert.Contains(PortalCamera.allCameras, c => c.targetTexture == surface.GetTexture("_MainTex"));
+        Assert.Single(Portal.portalCameraPool);
         Assert.Same(neighbour, Game.instance.inRoom);
         Assert.True(neighbour.isActiveRoom);
         Assert.Same(neighbour, TelevisionGenerator.mainStation.stationRoom);
