@@ -88,13 +88,9 @@ public static class Scenes
         tool.savePalette = new Texture2D(8, 64);
         tool.minColors = 3;
         tool.maxColors = 6;
-        tool.minHueChange = 0.05f;
         tool.maxHueChange = 0.2f;
-        tool.minSatChange = 0.05f;
         tool.maxSatChange = 0.2f;
-        tool.minLightChange = 0.05f;
         tool.maxLightChange = 0.2f;
-        tool.desaturationChance = 0.15f;
     }
 
     // ------------------------------------------------------------------ game
@@ -193,8 +189,6 @@ public static class Scenes
         player.maxSensitivity = 5;
         player.minSmoothing = 0;
         player.maxSmoothing = 0.9f;
-        player.mouseSensitivity = 2.75f;
-        player.mouseSmoothing = 0.5f;
         player.verticalLookLimit = 85;
         player.headBobSpeed = 0.15f;
         player.headBobAmount = 0.1f;
@@ -288,7 +282,6 @@ public static class Scenes
         };
         room.poolPosition = new Vector3(0, -2000, 0);
         room.terrainPosition = Vector3.zero;
-        room.lightSpeed = 1;
         room.skyChangeChance = 0.01f;
         room.skySpeed = 0.5f;
         room.skyTargetSpeed = 0.5f;
@@ -352,7 +345,6 @@ public static class Scenes
         generator.terrainSize = new Vector3(250, 100, 250);
         generator.roomTileSize = 5;
         generator.numberOfFloors = 6;
-        generator.supportChance = 0.5f;
         generator.windowChance = 0.2f;
         generator.paintingChance = 0.3f;
         generator.numberOfPaintings = 4;
@@ -411,9 +403,7 @@ public static class Scenes
             near.isTrigger = true;
             near.radius = 6;
             Television television = go.AddComponent<Television>();
-            GameObject screen = Make("Screen", go.transform, TelevisionLayer);
-            television.screen = screen;
-            television.screenMeshRenderer = MeshRendererOn(screen, null);
+            television.screenMeshRenderer = MeshRendererOn(Make("Screen", go.transform, TelevisionLayer), null);
             television.minQuadScale = 0.5f;
             television.maxQuadScale = 2;
         });
@@ -433,11 +423,7 @@ public static class Scenes
         return Prefab("RotObject", go =>
         {
             ST_RotObject thing = go.AddComponent<ST_RotObject>();
-            GameObject shape = Make("Object", go.transform);
-            thing.objTransform = shape.transform;
-            thing.rotObjectRenderer = MeshRendererOn(shape, Mat("Custom/RotObject"));
-            thing.minSteps = 2;
-            thing.maxSteps = 5;
+            thing.rotObjectRenderer = MeshRendererOn(Make("Object", go.transform), Mat("Custom/RotObject"));
         });
     }
 
@@ -525,7 +511,6 @@ public static class Scenes
         {
             texts.wallpaperTiles[i] = MeshRendererOn(Make("WallpaperTile" + i, textObject.transform), null);
         }
-        texts.wallpaperTile = texts.wallpaperTiles[0].gameObject;
         texts.numberOfTexts = 6;
     }
 

@@ -11,9 +11,7 @@ namespace SharpNeatLib.Maths
 
         readonly Xorshift128 generator = new Xorshift128();
 
-        public FastRandom() : this(0) { }
-
-        public FastRandom(int seed) { Reinitialise(seed); }
+        public FastRandom() { Reinitialise(0); }
 
         /// <summary>The same seed always gives the same sequence.</summary>
         public void Reinitialise(int seed) { generator.Seed(seed); }
