@@ -515,6 +515,25 @@ public class GameTests : IClassFixture<GameScene>
     }
 
     [Fact]
+    public void RuleThePlayerCrouchesUnderALowCeilingAndCannotJumpThere()
+    {
+        Vector3 ground = GameScene.DryGround(Game.instance.inRoom);
+        GameScene.StandAt(ground);
+        GameObject ceiling = new GameObject("Ceiling");
+        ceiling.transform.position = ground + Vector3.up * 1.6f;
+        ceiling.AddComponent<BoxCollider>().size = new Vector3(4, 0.2f, 4);
+        Play.Frames(60);
+        Assert.True(Player.headPosition.y < 1);
+        Play.Hold(KeyCode.Space, 1);
+        Assert.True(Player.playerRigidbody.velocity.y < 1);
+
+        Object.Destroy(ceiling);
+        Play.Frames(60);
+        Assert.Equal(Player.instance.headHeight, Player.headPosition.y, 1);
+        Play.NoErrors();
+    }
+
+    [Fact]
     public void RuleFootstepsFollowTheSurface()
     {
         Player player = Player.instance;
