@@ -68,7 +68,7 @@ namespace UnityEngine
         {
             foreach (AudioSource source in Engine.audioSources.ToArray())
             {
-                if (!source.playing || !source.enabled || source.destroyed || !source.gameObject.activeInHierarchy) continue;
+                if (!source.playing || source.clip == null || !source.enabled || source.destroyed || !source.gameObject.activeInHierarchy) continue;
                 source.Filter();
                 source.Advance(dt);
             }
