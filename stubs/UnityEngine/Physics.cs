@@ -334,12 +334,16 @@ namespace UnityEngine
 
         static void UpdateTriggers()
         {
-            List<Collider> triggers = new List<Collider>();
+            // Each trigger's box and body are found once a step, not once for every moving body.
+            List<(Collider collider, Bounds box, Rigidbody rb)> triggers = new List<(Collider, Bounds, Rigidbody)>();
             List<Collider> bodies = new List<Collider>();
             foreach (Collider c in Engine.colliders)
             {
                 if (!c.Live) continue;
-                if (c.isTrigger) triggers.Add(c);
+                if (c.isTrigger)
+                {
+                    if (c.WorldBounds(out Bounds box)) triggers.Add((c, box, c.attachedRigidbody));
+                }
                 else
                 {
                     Rigidbody rb = c.attachedRigidbody;
@@ -351,10 +355,10 @@ namespace UnityEngine
             {
                 if (!body.WorldBounds(out Bounds bb)) continue;
                 Rigidbody rb = body.attachedRigidbody;
-                foreach (Collider trigger in triggers)
+                foreach ((Collider collider, Bounds box, Rigidbody rb) trigger in triggers)
                 {
-                    if (ignoredLayers[body.gameObject.layer, trigger.gameObject.layer] || trigger.attachedRigidbody == rb) continue;
-                    if (trigger.WorldBounds(out Bounds tb) && tb.Intersects(bb)) now.Add((trigger, body));
+                    if (ignoredLayers[body.gameObject.layer, trigger.collider.gameObject.layer] || trigger.rb == rb) continue;
+                    if (trigger.box.Intersects(bb)) now.Add((trigger.collider, body));
                 }
             }
             foreach ((Collider trigger, Collider body) pair in new List<(Collider, Collider)>(overlaps))
