@@ -18,7 +18,6 @@ namespace UnityEngine
         }
 
         public int samples { get { return data.Length / m_Channels; } }
-        public int channels { get { return m_Channels; } }
         public int frequency { get { return m_Frequency; } }
 
         public bool SetData(float[] data, int offsetSamples)

@@ -170,12 +170,6 @@ namespace UnityEngine
             set { m_Uv = (Vector2[])value.Clone(); }
         }
 
-        public int[] triangles
-        {
-            get { return (int[])m_Triangles.Clone(); }
-            set { m_Triangles = (int[])value.Clone(); }
-        }
-
         internal int vertexCount { get { return m_Vertices.Length; } }
         public Bounds bounds { get { return m_Bounds; } }
 
