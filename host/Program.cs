@@ -13,6 +13,7 @@ public static class Program
     const string PrefsFile = "playerprefs.txt";
 
     static readonly Dictionary<Text, string> shown = new Dictionary<Text, string>();
+    static int errorsShown;
 
     public static int Main(string[] args)
     {
@@ -20,6 +21,7 @@ public static class Program
         Scenes.Register(args.Length > 0 && args[0] == "palette");
         SceneManager.sceneLoaded += scene => Console.WriteLine("scene " + scene.name);
         SceneManager.LoadNow(0);
+        ShowErrors();
         ShowTexts();
 
         string line;
@@ -66,12 +68,12 @@ public static class Program
                 Input.SetMouseButton(button, false);
                 return true;
             case "mouse":
-                if (words.Length < 3)
+                if (words.Length < 3 || !Number(words[1], out float dx) || !Number(words[2], out float dy))
                 {
                     return false;
                 }
-                Input.SetAxis("Mouse X", float.Parse(words[1], CultureInfo.InvariantCulture));
-                Input.SetAxis("Mouse Y", float.Parse(words[2], CultureInfo.InvariantCulture));
+                Input.SetAxis("Mouse X", dx);
+                Input.SetAxis("Mouse Y", dy);
                 Frames(Count(words, 3));
                 Input.SetAxis("Mouse X", 0);
                 Input.SetAxis("Mouse Y", 0);
@@ -87,13 +89,17 @@ public static class Program
                 Frames(1);
                 return true;
             case "slide":
-                Slider slider = words.Length < 3 ? null : Find<Slider>(words[1]);
+                if (words.Length < 3 || !Number(words[2], out float value))
+                {
+                    return false;
+                }
+                Slider slider = Find<Slider>(words[1]);
                 if (slider == null)
                 {
-                    Console.Error.WriteLine("no slider: " + (words.Length < 2 ? "" : words[1]));
+                    Console.Error.WriteLine("no slider: " + words[1]);
                     return true;
                 }
-                slider.value = float.Parse(words[2], CultureInfo.InvariantCulture);
+                slider.value = value;
                 Frames(1);
                 return true;
             case "wait":
@@ -104,18 +110,34 @@ public static class Program
         }
     }
 
+    static bool Number(string word, out float value)
+    {
+        return float.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+    }
+
     static int Count(string[] words, int index)
     {
         return words.Length > index && int.TryParse(words[index], out int count) ? count : 1;
     }
 
-    /// <summary>A UI control answers only while it is shown and the scene's event system is on.</summary>
+    /// <summary>
+    /// A UI control answers only while it is shown, the scene's event system is on and no shown
+    /// canvas group that blocks raycasts lies over it (each scene's blanker or fader is full-screen,
+    /// drawn last and holds no control).
+    /// </summary>
     static T Find<T>(string name) where T : Component
     {
         GameObject go = GameObject.Find(name);
         if (go == null || GameObject.Find("EventSystem") == null)
         {
             return null;
+        }
+        foreach (CanvasGroup group in UnityEngine.Object.FindObjectsOfType<CanvasGroup>())
+        {
+            if (group.enabled && group.blocksRaycasts)
+            {
+                return null;
+            }
         }
         return go.GetComponent<T>();
     }
@@ -125,7 +147,17 @@ public static class Program
         for (int i = 0; i < count && !Application.quitRequested; i++)
         {
             Engine.RunFrame();
+            ShowErrors();
             ShowTexts();
+        }
+    }
+
+    /// <summary>Each script exception caught since the last frame, as the player writes it to its log.</summary>
+    static void ShowErrors()
+    {
+        for (; errorsShown < Engine.Errors.Count; errorsShown++)
+        {
+            Console.Error.WriteLine(Engine.Errors[errorsShown]);
         }
     }
 

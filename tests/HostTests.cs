@@ -12,7 +12,7 @@ public class HostTests
         string folder = Directory.CreateTempSubdirectory("host").FullName;
         try
         {
-            string[] game = Run(folder, "", "wait 40\nclick LAUNCH\nwait 300\nclick START\nwait 90\nkey W 60\nkey Escape\nwait 90\n");
+            string[] game = Run(folder, "", "wait 40\nclick LAUNCH\nwait 360\nclick START\nwait 90\nkey W 60\nkey Escape\nwait 90\n");
             Assert.Equal(new[]
             {
                 "scene Launcher", "ResolutionText: 1920 X 1080", "AspectText: 16:9", "FullscreenText: FULLSCREEN",
