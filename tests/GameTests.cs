@@ -304,45 +304,71 @@ public class GameTests : IClassFixture<GameScene>
     [Fact]
     public void Job12_PostersWallpapersAndTilesComeOutTheSameStepByStepAndAllAtOnce()
     {
+        // Another room is made step by step in between, so the shared materials hold its values
+        // when the all-at-once call comes.
         Room room = Game.instance.inRoom;
+        Room other = GameScene.LinkedPortal(room).targetPortal.room;
         PosterGenerator posters = PosterGenerator.instance;
         GameObject[] pieces = { posters.body1GameObject, posters.body2GameObject, posters.head1GameObject, posters.head2GameObject, posters.faceGameObject };
         string[] names = { "_ClipScale", "_Scale", "_OffsetX", "_OffsetY", "_ClipOffsetX", "_ClipOffsetY", "_VScale", "_Lerp1", "_Lerp2", "_ClipAmount" };
         Camera camera = posters.GetComponent<Camera>();
+        System.Func<string> posterValues = () => Values(pieces.Select(p => p.GetComponent<MeshRenderer>().sharedMaterial), names);
 
         int renders = camera.renderCount;
-        PosterGenerator.SetupPosterGen(room);
-        while (PosterGenerator.GenerateNextPoster())
-        {
-            PosterGenerator.RenderNextPoster();
-        }
+        PostersStepByStep(room);
         int stepRenders = camera.renderCount - renders;
-        string stepByStep = Values(pieces.Select(p => p.GetComponent<MeshRenderer>().sharedMaterial), names);
+        string stepByStep = posterValues();
+        PostersStepByStep(other);
+        Assert.NotEqual(stepByStep, posterValues());
+        renders = camera.renderCount;
         PosterGenerator.GenerateAllPosters(room);
-        Assert.Equal(stepRenders, camera.renderCount - renders - stepRenders);
-        Assert.Equal(stepByStep, Values(pieces.Select(p => p.GetComponent<MeshRenderer>().sharedMaterial), names));
+        Assert.Equal(stepRenders, camera.renderCount - renders);
+        Assert.Equal(stepByStep, posterValues());
 
         TextGenerator texts = TextGenerator.instance;
         string[] wallpaper = { "_Fade", "_Fade2", "_OffsetX", "_OffsetY", "_Rotate", "_Scale" };
-        texts.SetupTextGen(room);
-        while (texts.GenerateNextText())
-        {
-        }
+        TextsStepByStep(room);
         stepByStep = Values(new[] { texts.wallpaperMaterial }, wallpaper);
+        TextsStepByStep(other);
+        Assert.NotEqual(stepByStep, Values(new[] { texts.wallpaperMaterial }, wallpaper));
         texts.GenerateAllTexts(room);
         Assert.Equal(stepByStep, Values(new[] { texts.wallpaperMaterial }, wallpaper));
 
         Material tile = IconGenerator.instance.floorTileRenderer.material;
         string[] tiles = { "_OffsetX", "_OffsetY", "_Scale", "_Rotate" };
+        TilesStepByStep(room);
+        stepByStep = Values(new[] { tile }, tiles);
+        TilesStepByStep(other);
+        Assert.NotEqual(stepByStep, Values(new[] { tile }, tiles));
+        IconGenerator.GenerateAllIcons(room);
+        Assert.Equal(stepByStep, Values(new[] { tile }, tiles));
+        Play.NoErrors();
+    }
+
+    static void PostersStepByStep(Room room)
+    {
+        PosterGenerator.SetupPosterGen(room);
+        while (PosterGenerator.GenerateNextPoster())
+        {
+            PosterGenerator.RenderNextPoster();
+        }
+    }
+
+    static void TextsStepByStep(Room room)
+    {
+        TextGenerator.instance.SetupTextGen(room);
+        while (TextGenerator.instance.GenerateNextText())
+        {
+        }
+    }
+
+    static void TilesStepByStep(Room room)
+    {
         IconGenerator.InitializeFloorTiles(room);
         for (int i = 0; i < room.numberOfFloors; i++)
         {
             IconGenerator.GenerateFloorTiles(i);
         }
-        stepByStep = Values(new[] { tile }, tiles);
-        IconGenerator.GenerateAllIcons(room);
-        Assert.Equal(stepByStep, Values(new[] { tile }, tiles));
-        Play.NoErrors();
     }
 
     static string Values(IEnumerable<Material> materials, string[] names)
@@ -628,7 +654,7 @@ public class GameTests : IClassFixture<GameScene>
     public void RuleTelevisionsPlacedFollowTheRoomsComplexity()
     {
         Room room = Room.freeRooms.Dequeue();
-        room.SetCoords(GameScene.Room(0).roomCoordinates.x + 40, GameScene.Room(0).roomCoordinates.y);
+        room.SetCoords(GameScene.Room(0).roomCoordinates.x + 50, GameScene.Room(0).roomCoordinates.y);
         room.GenerateConnections();
         RoomGenerator.instance.AddToGenerateList(room);
         Assert.True(Play.Until(() => RoomGenerator.isCompleted, 100));

@@ -10,13 +10,23 @@ using Xunit.Abstractions;
 using Xunit.Sdk;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("ByName", "Tests")]
 
-/// <summary>Runs a class's tests in the order of their names, since they share one scene.</summary>
-public sealed class ByName : ITestCaseOrderer
+/// <summary>
+/// Runs a class's tests in the order of their names, since they share one scene; and the classes in
+/// the order of their names, so the Game scene is first loaded by GameTests: the scripts' statics
+/// stay across scene loads, and the game loads that scene once in a run.
+/// </summary>
+public sealed class ByName : ITestCaseOrderer, ITestCollectionOrderer
 {
     public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase
     {
         return testCases.OrderBy(t => t.TestMethod.Method.Name, StringComparer.Ordinal);
+    }
+
+    public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+    {
+        return testCollections.OrderBy(c => c.DisplayName, StringComparer.Ordinal);
     }
 }
 

@@ -7,10 +7,8 @@ public class SplashTests
     [Fact]
     public void Job02_SplashFadesInWithItsSoundHoldsFadesOutAndLoadsTheNextScene()
     {
-        Engine.Reset();
-        SceneManager.AddToBuildList("Splash", Scenes.BuildSplash);
-        SceneManager.AddToBuildList("Next", () => { });
-        SceneManager.LoadNow(0);
+        Play.Start(false);
+        SceneManager.LoadNow(1);
         CanvasGroup blanker = Object.FindObjectsOfType<CanvasGroup>()[0];
         AudioSource sound = Object.FindObjectsOfType<SplashScript>()[0].GetComponent<AudioSource>();
 
@@ -28,7 +26,7 @@ public class SplashTests
         Assert.InRange(blanker.alpha, 0.2f, 0.8f);
         Assert.Equal(1 - blanker.alpha, sound.volume, 4);
 
-        Assert.True(Play.Until(() => Play.Scene == "Next", 100));
+        Assert.True(Play.Until(() => Play.Scene == "Game", 100));
         Play.NoErrors();
     }
 }
