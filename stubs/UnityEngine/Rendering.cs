@@ -155,7 +155,6 @@ namespace UnityEngine
     {
         Vector3[] m_Vertices = new Vector3[0];
         Vector2[] m_Uv = new Vector2[0];
-        int[] m_Triangles = new int[0];
         Bounds m_Bounds;
 
         public Vector3[] vertices
@@ -178,7 +177,6 @@ namespace UnityEngine
             Mesh copy = new Mesh { name = name + "(Clone)" };
             copy.m_Vertices = (Vector3[])m_Vertices.Clone();
             copy.m_Uv = (Vector2[])m_Uv.Clone();
-            copy.m_Triangles = (int[])m_Triangles.Clone();
             copy.m_Bounds = m_Bounds;
             return copy;
         }
@@ -193,23 +191,19 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Appends every instance's vertices (moved by its matrix), uvs and triangles.</summary>
+        /// <summary>Appends every instance's vertices (moved by its matrix) and uvs.</summary>
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
         {
             List<Vector3> verts = new List<Vector3>();
             List<Vector2> uvs = new List<Vector2>();
-            List<int> tris = new List<int>();
             foreach (CombineInstance ci in combine)
             {
                 if (ci.mesh == null) continue;
-                int offset = verts.Count;
                 foreach (Vector3 v in ci.mesh.m_Vertices) verts.Add(useMatrices ? ci.transform.MultiplyPoint3x4(v) : v);
                 for (int i = 0; i < ci.mesh.m_Vertices.Length; i++) uvs.Add(i < ci.mesh.m_Uv.Length ? ci.mesh.m_Uv[i] : Vector2.zero);
-                foreach (int t in ci.mesh.m_Triangles) tris.Add(t + offset);
             }
             m_Vertices = verts.ToArray();
             m_Uv = uvs.ToArray();
-            m_Triangles = tris.ToArray();
             RecalculateBounds();
         }
     }
