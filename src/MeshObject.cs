@@ -88,7 +88,9 @@ public class MeshObject
 	/// </summary>
 	public void CombineCollider()
 	{
-		Object.Destroy(meshCollider.sharedMesh);
+		// After UpdateCollider the collider holds the render mesh, which must not be destroyed here.
+		if (meshCollider.sharedMesh != meshFilter.sharedMesh)
+			Object.Destroy(meshCollider.sharedMesh);
 		meshCollider.sharedMesh = null;
 		meshCollider.sharedMesh = new Mesh();
 		meshCollider.sharedMesh.CombineMeshes(colliderCombineInstances.ToArray(), true, true);		

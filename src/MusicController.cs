@@ -38,6 +38,7 @@ public class MusicController : MonoBehaviour
     private void Awake()
     {
         instance = this;
+        isOff = false;
         // Holds one clip index per source. SetRandomAudioClip avoids any index held here, so
         // playing sources never share a clip.
         audioClipIndexes = new int[audioSources.Length];

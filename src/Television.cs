@@ -62,6 +62,7 @@ public class Television : MonoBehaviour {
         // Sets that fall out of the room's height band are hidden.
         if (transform.position.y < -10 || transform.position.y > 35) {
             gameObject.SetActive(false);
+            if (televisionAudio != null) OnTriggerExit();
         }
     }
 
@@ -96,11 +97,12 @@ public class Television : MonoBehaviour {
     public void TurnOff() {
         tvQuadGameObject.SetActive(false);
         gameObject.SetActive(false);
+        if (televisionAudio != null) OnTriggerExit();
     }
 
     /// <summary>
     /// Takes pooled audio on entry and gives it back on exit, so entry and exit calls have to pair
-    /// up.
+    /// up. A hidden set hears no exit, so hiding it gives the audio back too.
     /// </summary>
     void OnTriggerEnter() {
         televisionAudio = Pooler.GetAudioSource();
@@ -109,6 +111,7 @@ public class Television : MonoBehaviour {
 
     void OnTriggerExit() {
         televisionAudio.DeActivate();
+        televisionAudio = null;
     }
 
 }

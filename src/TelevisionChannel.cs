@@ -38,6 +38,7 @@ public class TelevisionChannel : MonoBehaviour {
     float volume;
     int playStart;
     int playLoop;
+    float loopLength;
     public AnimationCurve volumeCurve;
     public AudioClip[] audioClips;
     public bool paused;
@@ -134,7 +135,8 @@ public class TelevisionChannel : MonoBehaviour {
             channelAudioSource.timeSamples = playStart;
             // The loop point is loop seconds from the start, assuming 44.1 kHz, placed before the
             // start when the pitch is negative and clamped to the clip.
-            playLoop = (int)(Mathf.Clamp(playStart + loop * 44100.0f * Mathf.Sign(pitch), 0, channelAudioSource.clip.samples));
+            loopLength = loop * 44100.0f;
+            playLoop = (int)(Mathf.Clamp(playStart + loopLength * Mathf.Sign(pitch), 0, channelAudioSource.clip.samples));
             channelAudioSource.pitch = pitch;
             channelAudioSource.Play();
             enabled = true;
@@ -143,6 +145,8 @@ public class TelevisionChannel : MonoBehaviour {
 
     void Update() {
         currentSample = channelAudioSource.timeSamples;
+        // A loop may turn the pitch round, so the loop point moves to the side it now plays toward.
+        playLoop = (int)(Mathf.Clamp(playStart + loopLength * Mathf.Sign(channelAudioSource.pitch), 0, channelAudioSource.clip.samples));
         if (channelAudioSource.pitch > 0) {
             if (currentSample >= playLoop) {
                 channelAudioSource.timeSamples = playStart;

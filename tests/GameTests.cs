@@ -75,6 +75,16 @@ public class GameTests : IClassFixture<GameScene>
         Assert.True(heights.Max() > heights.Min());
 
         copy.ReturnPortalsAndClearRoom();
+
+        // A collider combined from pieces after taking the merged render mesh leaves that mesh.
+        GameObject holder = Object.Instantiate(start.emptyMeshObject);
+        MeshObject meshObject = new MeshObject();
+        meshObject.Initialize(holder);
+        meshObject.CombineMeshes();
+        meshObject.UpdateCollider();
+        meshObject.CombineCollider();
+        Play.Frames(1);
+        Assert.True(holder.GetComponent<MeshFilter>().sharedMesh != null);
         Play.NoErrors();
     }
 
@@ -241,6 +251,21 @@ public class GameTests : IClassFixture<GameScene>
         TelevisionGenerator.RoomEntered(room);
         Assert.Same(secondary, TelevisionGenerator.mainStation);
         Assert.Same(secondary, room.tvStation);
+
+        // A loop that turns the pitch round plays on backwards from its start.
+        TelevisionChannel channel = secondary.channels[0];
+        AudioSource source = channel.GetComponent<AudioSource>();
+        AudioClip[] clips = channel.audioClips;
+        channel.audioClips = new[] { AudioClip.Create("Long", 44100 * 4, 1, 44100, false) };
+        int seed = Enumerable.Range(0, 100).First(s => { SharpNeatLib.Maths.FastRandom r = new SharpNeatLib.Maths.FastRandom(); r.Reinitialise(s); r.Next(1); return r.NextDouble() >= 0.5; });
+        channel.paused = true;
+        channel.AddActiveTelevision();
+        channel.Play(0.5f, 1, 1, 0.1f, 1, seed);
+        Assert.True(Play.Until(() => source.pitch < 0, 10));
+        Assert.True(Play.Until(() => source.timeSamples < 88200 - 1500, 30));
+        channel.RemoveActiveTelevision();
+        channel.paused = false;
+        channel.audioClips = clips;
         Play.NoErrors();
     }
 
@@ -280,6 +305,16 @@ public class GameTests : IClassFixture<GameScene>
         Assert.DoesNotContain(Object.FindObjectsOfType<TelevisionAudio>(), a => a.enabled);
         Assert.False(sound.audioSource.enabled);
         Assert.False(channel.enabled);
+
+        // A set switched off while the player stands by it gives its sound back too.
+        GameScene.PlacePlayer(settled.transform.position + Vector3.right * 3);
+        Play.Frames(1);
+        Assert.True(channel.enabled);
+        settled.TurnOff();
+        Play.Frames(1);
+        Assert.DoesNotContain(Object.FindObjectsOfType<TelevisionAudio>(), a => a.enabled);
+        Assert.False(channel.enabled);
+        settled.Place(settled.transform.position);
         Play.NoErrors();
     }
 
@@ -710,6 +745,11 @@ public class GameTests : IClassFixture<GameScene>
         Assert.False(Application.quitRequested);
         Assert.True(Play.Until(() => Application.quitRequested, 100));
         Assert.Equal(1, MenuScript.instance.faderCanvasGroup.alpha);
+
+        // The controller of a Game scene loaded again follows indoor and outdoor once more.
+        MusicController next = Object.Instantiate(MusicController.instance.gameObject).GetComponent<MusicController>();
+        next.SetIndoor();
+        Assert.Same(next.indoorSnapshot, UnityEngine.Audio.AudioMixerSnapshot.lastTransitioned);
         Play.NoErrors();
     }
 }
