@@ -29,6 +29,8 @@ public class ChannelAudio : MonoBehaviour
     /// </summary>
     void OnAudioFilterRead(float[] data, int channels)
     {
+        // A longer block (a large DSP buffer or many speakers) gets a buffer its size.
+        if (audioData.Length < data.Length) audioData = new float[data.Length];
         for (int i = 0; i < data.Length; i++)
         {
             audioData[i] = data[i];

@@ -97,9 +97,9 @@ public class PosterGenerator : MonoBehaviour
 
 		// The tiles form a square grid of side delta. Example: 9 paintings gives sqrt = 3, delta ≈
 		// 0.333 and nine tiles. A non-square count rounds the grid up, so more rects are made than
-		// paintings.
+		// paintings, and the smaller tiles still fit the texture.
 		float sqrt = Mathf.Sqrt(numberOfPosters);
-		float delta = 1 / sqrt;
+		float delta = 1.0f / Mathf.CeilToInt(sqrt);
 
 		// The outer loop steps x and the inner loop steps y, so rect index i*side+j is column i,
 		// row j.

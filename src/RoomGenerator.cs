@@ -219,11 +219,11 @@ public class RoomGenerator : MonoBehaviour
     {
         paintingFrames = new Mesh[numberOfPaintings];
         Vector2[] uvs = new Vector2[paintingFrame.uv.Length];
-        // The paintings share one texture split into a sqrt x sqrt grid. With 16 paintings, sqrt
-        // is 4 and each frame's UVs are scaled by 1/4. Painting 5 uses column 5/4 = 1 and row 5%4
-        // = 1, so it is offset by 0.25 on both axes.
-        int sqrt = (int)Mathf.Sqrt(numberOfPaintings);
-        float sqrtPercent = 1.0f / Mathf.Sqrt(numberOfPaintings);
+        // The paintings share one texture split into a sqrt x sqrt grid, rounded up as the poster
+        // tiles are. With 16 paintings, sqrt is 4 and each frame's UVs are scaled by 1/4. Painting
+        // 5 uses column 5/4 = 1 and row 5%4 = 1, so it is offset by 0.25 on both axes.
+        int sqrt = Mathf.CeilToInt(Mathf.Sqrt(numberOfPaintings));
+        float sqrtPercent = 1.0f / sqrt;
         for (int pcount = 0; pcount < numberOfPaintings; pcount++)
         {
             paintingFrames[pcount] = Object.Instantiate(paintingFrame);

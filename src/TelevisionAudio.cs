@@ -63,9 +63,9 @@ public class TelevisionAudio : MonoBehaviour {
     }
 
     void OnAudioFilterRead(float[] data, int channels) {
+        // A block longer than the channel's buffer grows it, as the channel itself does.
+        if (audioChannel.audioData.Length < data.Length) audioChannel.audioData = new float[data.Length];
         for (int i = 0; i < data.Length; i++) {
-            // Indexes the channel's 2048-sample buffer, so a larger audio block would go past its
-            // end.
             data[i] = audioChannel.audioData[i] * data[i];
         }
     }

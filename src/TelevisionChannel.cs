@@ -168,6 +168,8 @@ public class TelevisionChannel : MonoBehaviour {
     }
 
     void OnAudioFilterRead(float[] data, int channels) {
+        // A longer block (a large DSP buffer or many speakers) gets a buffer its size.
+        if (audioData.Length < data.Length) audioData = new float[data.Length];
         for (int i = 0; i < data.Length; i++) {
             // Captures the scaled samples for the sets to play and silences the channel's own
             // output.

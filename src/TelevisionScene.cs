@@ -133,9 +133,8 @@ public class TelevisionScene : MonoBehaviour
 
 		//start audio
 		currentAudioEvent = 0;
-		// The first event plays without setting nextAudioTime, so whatever nextAudioTime already
-		// holds decides when PlayAudio() first fires.
-		PlayAudio(audioEvents[0]);
+		// The first event also sets nextAudioTime and moves on to the next event.
+		PlayAudio();
 	}
 	void PlayAudio(audioEvent a)
 	{
