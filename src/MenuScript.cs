@@ -252,12 +252,12 @@ public class MenuScript : MonoBehaviour
     {
         fader.SetActive(true);
         faderCanvasGroup.alpha = alphaFrom;
-        float currentFadeTime = 0;
-        while (currentFadeTime < 1)
+        float progress = 0;
+        while (progress < 1)
         {
             yield return null;
-            currentFadeTime += Time.unscaledDeltaTime * (1 / fadeTime);
-            faderCanvasGroup.alpha = Mathf.Lerp(alphaFrom, alphaTo, currentFadeTime);
+            progress += Time.unscaledDeltaTime * (1 / fadeTime);
+            faderCanvasGroup.alpha = Mathf.Lerp(alphaFrom, alphaTo, progress);
         }
         // An extra frame passes, then the exact end alpha is set, because the last Lerp step may
         // pass 1.

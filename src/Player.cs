@@ -37,10 +37,10 @@ public class Player : MonoBehaviour
     public float normalAcceleration;                                                                //  The base acceleration.
     public float slowAcceleration;                                                                  //  The deceleration while pushing against a surface.
     private static float currentTargetAcceleration;                                                 //  The value we move towards for acceleration.
-    private static float currentAcceleraton;                                                        //  The current acceleration value.
+    private static float currentAcceleration;                                                       //  The current acceleration value.
 
     public float forwardCheckModifier;                                                              //  A value to modify how far we check when checking push against surfaces.
-    public float forwardSmoothing;                                                                  //  The smoothing on the lerp for currentAcceleratin.
+    public float forwardSmoothing;                                                                  //  The smoothing on the lerp for currentAcceleration.
     public LayerMask forwardCheckLayerMask;                                                             //  A mask used to determine what is forward of the player.
 
 
@@ -321,7 +321,7 @@ public class Player : MonoBehaviour
             }
 
             Vector3 accel = Vector3.ClampMagnitude((playerForward * moveVertical + playerRight * moveHorizontal), 1);
-            accel = isGrounded ? accel * currentAcceleraton : (accel * currentAcceleraton) + gravityForce;
+            accel = isGrounded ? accel * currentAcceleration : (accel * currentAcceleration) + gravityForce;
 
             bool didStep = false;
             // Step climbing runs only under a ceiling above 2 units and while the push is stronger
@@ -488,13 +488,13 @@ public class Player : MonoBehaviour
     private void CheckCeiling()
     {
         //Head
-        float crouchHeight = maxHeight;
+        float headClearance = maxHeight;
         if (Physics.SphereCast(transform.position + (Vector3.up * crouchCheckRadius * 1.1f), crouchCheckRadius, Vector3.up, out rayHit, maxHeight, (int)ceilingLayerMask))
         {
             // The sphere starts crouchCheckRadius*1.1 above the feet, so the free height is the
             // hit distance plus the sphere diameter, which roughly gives the height of the
             // ceiling.
-            crouchHeight = rayHit.distance + (crouchCheckRadius * 2f);
+            headClearance = rayHit.distance + (crouchCheckRadius * 2f);
         }
 
 
@@ -509,21 +509,21 @@ public class Player : MonoBehaviour
         // The lower of the head sphere cast and the narrow body ray sets the ceiling. Jump
         // strength scales from minJump to maxJump as that ceiling goes from minHeight to
         // maxHeight.
-        ceilingHeight = Mathf.Min(crouchHeight, armsHeight);
+        ceilingHeight = Mathf.Min(headClearance, armsHeight);
         jumpForce.y = Mathf.Lerp(minJump, maxJump, Mathf.InverseLerp(minHeight, maxHeight, ceilingHeight));
     }
     private void CheckForward()
     {
-        Vector3 accel = playerRigidbody.velocity;
-        accel.y = 0;
+        Vector3 horizontalVelocity = playerRigidbody.velocity;
+        horizontalVelocity.y = 0;
 
-        ray.direction = accel;
+        ray.direction = horizontalVelocity;
         ray.origin = playerCamera.transform.position;
 
 
         // The cast reaches farther the faster the player moves. A hit switches to slowAcceleration
         // so the player does not keep ramming walls.
-        if (Physics.SphereCast(ray, 0.4f, accel.magnitude * forwardCheckModifier, (int)forwardCheckLayerMask))
+        if (Physics.SphereCast(ray, 0.4f, horizontalVelocity.magnitude * forwardCheckModifier, (int)forwardCheckLayerMask))
         {
             currentTargetAcceleration = slowAcceleration;
         }
@@ -534,7 +534,7 @@ public class Player : MonoBehaviour
         // When fully crouched the target acceleration becomes 1.5 whatever the surface ahead.
         currentTargetAcceleration = Mathf.Lerp(1.5f, currentTargetAcceleration, currentCrouchFactor);
 
-        currentAcceleraton = Mathf.Lerp(currentAcceleraton, currentTargetAcceleration, forwardSmoothing);
+        currentAcceleration = Mathf.Lerp(currentAcceleration, currentTargetAcceleration, forwardSmoothing);
     }
     private void CheckGrounded()
     {
@@ -651,10 +651,10 @@ public class Player : MonoBehaviour
             float currentAmount = Mathf.Lerp(0, headBobAmount, headBobFade) * bobMod * Mathf.Max(currentCrouchFactor, 0.25f);
 
 
-            float complimentarySinStepIncrement = Mathf.Abs(sinStepIncrement);
+            float absSinStepIncrement = Mathf.Abs(sinStepIncrement);
 
 
-            headBobPosition.y = headPosition.y + (complimentarySinStepIncrement * currentAmount) + (impactBobOffset * landBobAmount * impactForce);
+            headBobPosition.y = headPosition.y + (absSinStepIncrement * currentAmount) + (impactBobOffset * landBobAmount * impactForce);
         }
         else
         {

@@ -51,7 +51,7 @@ public class Room : MonoBehaviour {
 	public Vector3 poolPosition;
 
 	Portal currentPortal;
-	Room currentRoom;
+	Room olderRoom;
 	Transform currentTransform;
 
 	public GameObject terrainPrefab;
@@ -209,12 +209,12 @@ public class Room : MonoBehaviour {
 			// Fog fades in as the player moves 50 to 65 units across the ground from the room
 			// centre. For example, a distance of 57.5 gives 0.5. Height is ignored because pos.y
 			// is zeroed.
-			float fog = Mathf.InverseLerp(50, 65, Vector3.Distance(pos, transform.position));
+			float fogAmount = Mathf.InverseLerp(50, 65, Vector3.Distance(pos, transform.position));
 			// The clamp keeps the fade strictly between 0 and 1, matching the 0.001 that BackupFog
 			// writes.
-			fog = Mathf.Clamp(fog, 0.001f, 0.99f);
+			fogAmount = Mathf.Clamp(fogAmount, 0.001f, 0.99f);
 
-            playerPost.materialFXAAPreset3.SetFloat("_FadeAmount", fog);
+            playerPost.materialFXAAPreset3.SetFloat("_FadeAmount", fogAmount);
 
 		}
 
@@ -282,13 +282,13 @@ public class Room : MonoBehaviour {
 			// Walks back two active rooms, from this room to the last one and then to the one
 			// before it. Only that older room is torn down, so the room the player just left stays
 			// loaded and they can turn back through its door.
-			currentRoom = GetPreviousActiveRoom();
-			if (currentRoom != null) {
-				currentRoom = currentRoom.GetPreviousActiveRoom();
+			olderRoom = GetPreviousActiveRoom();
+			if (olderRoom != null) {
+				olderRoom = olderRoom.GetPreviousActiveRoom();
 			}
 
-			if (currentRoom != null) {
-				currentRoom.Degenerate();
+			if (olderRoom != null) {
+				olderRoom.Degenerate();
 			}
 
 			isActiveRoom = true;
@@ -696,22 +696,22 @@ public class Room : MonoBehaviour {
 	IEnumerator GenerateFloorTextures()
 	{
 		TelevisionGenerator.instance.SetEconomy();
-		int count = 0;
-		while (count < 6) {
+		int floor = 0;
+		while (floor < 6) {
 			Vector3 floorPos = transform.position;
 			// Camera for floor n sits at (n + 1) times floorHeight plus distanceFromGround, one
 			// floor above the one it maps.
-			floorPos.y = (count + 1) * RoomGenerator.instance.floorHeight + RoomGenerator.instance.distanceFromGround;
+			floorPos.y = (floor + 1) * RoomGenerator.instance.floorHeight + RoomGenerator.instance.distanceFromGround;
 
-			floorCamera.targetTexture = floorTextures[count];
+			floorCamera.targetTexture = floorTextures[floor];
 			floorCamera.transform.position = floorPos;
 			floorCamera.Render();
 
-			ceilingMaterials[count].SetTexture("_Map", floorTextures[count]);
-			floorMaterials[count].SetTexture("_FMap", floorTextures[count]);
-			wallMaterials[count].SetTexture("_TMap", floorTextures[count]);
-			trimMaterials[count].SetTexture("_TMap", floorTextures[count]);
-			count++;
+			ceilingMaterials[floor].SetTexture("_Map", floorTextures[floor]);
+			floorMaterials[floor].SetTexture("_FMap", floorTextures[floor]);
+			wallMaterials[floor].SetTexture("_TMap", floorTextures[floor]);
+			trimMaterials[floor].SetTexture("_TMap", floorTextures[floor]);
+			floor++;
 
 		}
 

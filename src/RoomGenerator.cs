@@ -208,7 +208,7 @@ public class RoomGenerator : MonoBehaviour
     /// </summary>
     private static Quaternion[] directionRotations = new Quaternion[5];
     private static Vector3[] directionOffsets = new Vector3[4];
-    private static List<MapCoord> portalPositons = new List<MapCoord>();
+    private static List<MapCoord> portalPositions = new List<MapCoord>();
 
     /// <summary>
     /// Builds the painting atlas meshes and the normalised heightmap channels, then sizes every
@@ -1152,7 +1152,7 @@ public class RoomGenerator : MonoBehaviour
                         // The inside walk ends at the first cell off the floor plan that is not
                         // already a walkway. The last cell inside is marked as the doorway cell.
                         MapCoord direction = RandomCoordDirection();
-                        MapCoord start;
+                        MapCoord doorwayCell;
                         do
                         {
                             count++;
@@ -1160,7 +1160,7 @@ public class RoomGenerator : MonoBehaviour
                             {
                                 direction = RandomTurn(direction);
                             }
-                            start = m;
+                            doorwayCell = m;
                             m.Add(direction);
                             // After walkwayTries steps without leaving the floor plan, the attempt
                             // fails.
@@ -1170,7 +1170,7 @@ public class RoomGenerator : MonoBehaviour
                             }
                             if (!FloorPlan(m) && Walkway(m) != -1) break;
                         } while (count < walkwayTries);
-                        walkwaysTemp[start.floor, start.x, start.y] = -1;
+                        walkwaysTemp[doorwayCell.floor, doorwayCell.x, doorwayCell.y] = -1;
                         count = 0;
 
                         if (!fail)
@@ -1350,15 +1350,15 @@ public class RoomGenerator : MonoBehaviour
                     {
                         bool success = true;
 
-                        for (int floora = floor; floora > -1; floora--)
+                        for (int pillarFloor = floor; pillarFloor > -1; pillarFloor--)
                         {
-                            if (floora > 0)
+                            if (pillarFloor > 0)
                             {
-                                if (floorPlan[floora - 1, cx, cy])
+                                if (floorPlan[pillarFloor - 1, cx, cy])
                                 {
                                     success = false;
                                 }
-                                if (walkways[floora - 1, cx, cy] != 0)
+                                if (walkways[pillarFloor - 1, cx, cy] != 0)
                                 {
                                     success = false;
                                 }
@@ -1373,10 +1373,10 @@ public class RoomGenerator : MonoBehaviour
                         if (success)
                         {
                             int pillarType = roomRand.Range(0, pillarMesh.Length);
-                            for (int floora = floor; floora > -1; floora--)
+                            for (int pillarFloor = floor; pillarFloor > -1; pillarFloor--)
                             {
                                 // Type + 1 is stored so that 0 keeps meaning no pillar.
-                                pillars[floora, cx, cy] = pillarType + 1;
+                                pillars[pillarFloor, cx, cy] = pillarType + 1;
                             }
                         }
                     }
@@ -1984,9 +1984,9 @@ public class RoomGenerator : MonoBehaviour
     /// </summary>
     private bool TestPortalDistances(Vector3 pos, float distance)
     {
-        for (int i = 0; i < portalPositons.Count; i++)
+        for (int i = 0; i < portalPositions.Count; i++)
         {
-            Vector3 d = pos - WorldPositionFromMapCoord(portalPositons[i]);
+            Vector3 d = pos - WorldPositionFromMapCoord(portalPositions[i]);
             d.y *= 4f;
             if (d.magnitude < distance)
             {
@@ -2006,7 +2006,7 @@ public class RoomGenerator : MonoBehaviour
     IEnumerator PlacePortals()
     {
         System.Array.Clear(portalPlace, 0, portalPlace.Length);
-        portalPositons.Clear();
+        portalPositions.Clear();
         IconGenerator.InitializeFloorTiles(RoomBeingGenerated);
         for (int i = 0; i < numberOfFloors; i++)
         {
@@ -2050,7 +2050,7 @@ public class RoomGenerator : MonoBehaviour
                                     // Zeroing the side removes the wall mesh where the portal
                                     // sits.
                                     doorPositions[portalPos.floor, portalPos.x, portalPos.y].Down = 0;
-                                    portalPositons.Add(portalPos);
+                                    portalPositions.Add(portalPos);
                                     upDoorPositions.RemoveAt(randomIndex);
                                     selected = true;
                                 }
@@ -2070,7 +2070,7 @@ public class RoomGenerator : MonoBehaviour
                                 {
                                     portalPlace[portalPos.floor, portalPos.x, portalPos.y] = true;
                                     doorPositions[portalPos.floor, portalPos.x, portalPos.y].Left = 0;
-                                    portalPositons.Add(portalPos);
+                                    portalPositions.Add(portalPos);
                                     rightDoorPositions.RemoveAt(randomIndex);
                                     selected = true;
                                 }
@@ -2089,7 +2089,7 @@ public class RoomGenerator : MonoBehaviour
                                 {
                                     portalPlace[portalPos.floor, portalPos.x, portalPos.y] = true;
                                     doorPositions[portalPos.floor, portalPos.x, portalPos.y].Up = 0;
-                                    portalPositons.Add(portalPos);
+                                    portalPositions.Add(portalPos);
                                     downDoorPositions.RemoveAt(randomIndex);
                                     selected = true;
                                 }
@@ -2108,7 +2108,7 @@ public class RoomGenerator : MonoBehaviour
                                 {
                                     portalPlace[portalPos.floor, portalPos.x, portalPos.y] = true;
                                     doorPositions[portalPos.floor, portalPos.x, portalPos.y].Right = 0;
-                                    portalPositons.Add(portalPos);
+                                    portalPositions.Add(portalPos);
                                     leftDoorPositions.RemoveAt(randomIndex);
                                     selected = true;
                                 }
@@ -2182,18 +2182,18 @@ public class RoomGenerator : MonoBehaviour
 
         float xOffset = roomRand.Range(0f, 512f);
         float yOffset = roomRand.Range(0f, 512f);
-        int direction1 = roomRand.nextBool ? 1 : -1;
-        int direction2 = roomRand.nextBool ? 1 : -1;
-        bool direction3 = roomRand.nextBool;
+        int xDirection = roomRand.nextBool ? 1 : -1;
+        int yDirection = roomRand.nextBool ? 1 : -1;
+        bool xFirst = roomRand.nextBool;
         for (int xcount = 0; xcount < terrainHeightmapResolution; xcount++)
         {
             for (int ycount = 0; ycount < terrainHeightmapResolution; ycount++)
             {
                 // Indices wrap into 0..511, so every heightmap texture must be at least 512 pixels
                 // on each side.
-                int xPos = Mathf.RoundToInt(Mathf.Repeat(xcount * direction1 * scale + xOffset, 511));
-                int yPos = Mathf.RoundToInt(Mathf.Repeat(ycount * direction2 * scale + yOffset, 511));
-                generateHeightmap[xcount, ycount] = direction3 ? heightmapData[mapIndex][xPos, yPos] : heightmapData[mapIndex][yPos, xPos];
+                int xPos = Mathf.RoundToInt(Mathf.Repeat(xcount * xDirection * scale + xOffset, 511));
+                int yPos = Mathf.RoundToInt(Mathf.Repeat(ycount * yDirection * scale + yOffset, 511));
+                generateHeightmap[xcount, ycount] = xFirst ? heightmapData[mapIndex][xPos, yPos] : heightmapData[mapIndex][yPos, xPos];
             }
             yield return null;
         }
@@ -2435,8 +2435,8 @@ public class RoomGenerator : MonoBehaviour
             }
         }
 
-        float MinHeightFiller = Random.Range(2f, 4f);
-        float MaxHeightFiller = Random.Range(2f, 4f);
+        float coveredFillerHeight = Random.Range(2f, 4f);
+        float openFillerHeight = Random.Range(2f, 4f);
         for (int x = 0; x < floorPlanSize; x++)
         {
             for (int y = 0; y < floorPlanSize; y++)
@@ -2462,11 +2462,11 @@ public class RoomGenerator : MonoBehaviour
                 }
                 else if (floorPlan[1, x, y] || walkways[1, x, y] != 0)
                 {
-                    AddFlatSpot(MinHeightFiller, 12, x, y);
+                    AddFlatSpot(coveredFillerHeight, 12, x, y);
                 }
                 else
                 {
-                    AddFlatSpot(MaxHeightFiller, 20, x, y);
+                    AddFlatSpot(openFillerHeight, 20, x, y);
                 }
                 yield return null;
             }

@@ -79,12 +79,12 @@ public class TelevisionScene : MonoBehaviour
 		}
 
 		//audio changes
-		float eventsLength = sceneLength;
+		float remainingLength = sceneLength;
 		// audioEvent is a struct, so each Add stores a copy and reusing e is harmless.
 		audioEvent e = new audioEvent();
 		// Events are added until their lengths cover sceneLength; each is at least 0.25, so the
 		// loop ends and the list is never empty.
-		while(eventsLength > 0)
+		while(remainingLength > 0)
 		{
 			e.audioOffset = channelRandom.NextFloat();
 			// Half the events play backwards, with pitch magnitude between 0.4 and 1.
@@ -95,7 +95,7 @@ public class TelevisionScene : MonoBehaviour
 			e.pitchSeed = (int)Mathf.Lerp(int.MinValue, int.MaxValue, channelRandom.NextFloat());
 			
 			audioEvents.Add(e);
-			eventsLength -=  e.audioLength;
+			remainingLength -=  e.audioLength;
 		}
 
 

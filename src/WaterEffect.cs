@@ -132,10 +132,10 @@ public class WaterEffect : MonoBehaviour
 		{
 			currentWaterEffectObject = usedWater.Dequeue();
 			currentWaterEffectObject.age += Time.deltaTime;
-			float main = currentWaterEffectObject.age/currentWaterEffectObject.life;
+			float lifeFraction = currentWaterEffectObject.age/currentWaterEffectObject.life;
 			
-			currentWaterEffectObject.waterMaterial.SetFloat("_Scale", growth.Evaluate(main) * currentWaterEffectObject.scale);
-			currentWaterEffectObject.waterMaterial.SetFloat("_Life", (1-main));
+			currentWaterEffectObject.waterMaterial.SetFloat("_Scale", growth.Evaluate(lifeFraction) * currentWaterEffectObject.scale);
+			currentWaterEffectObject.waterMaterial.SetFloat("_Life", (1-lifeFraction));
 			if(currentWaterEffectObject.age > currentWaterEffectObject.life)
 			{
 				ReturnObject(currentWaterEffectObject);
@@ -182,28 +182,28 @@ public class WaterEffect : MonoBehaviour
 	{
 		if(enabled)
 		{
-			float fmod = Mathf.InverseLerp(10, 30, force);
-			int numbers = (int) Mathf.Lerp(10, 25, fmod);
-			float minSize = Mathf.Lerp(0.3f, 1.5f, fmod);
-			float maxSize = Mathf.Lerp(0.5f, 1.75f, fmod);
-			for(int i = 0; i < numbers; ++i)
+			float strength = Mathf.InverseLerp(10, 30, force);
+			int dropCount = (int) Mathf.Lerp(10, 25, strength);
+			float minSize = Mathf.Lerp(0.3f, 1.5f, strength);
+			float maxSize = Mathf.Lerp(0.5f, 1.75f, strength);
+			for(int i = 0; i < dropCount; ++i)
 			{
 				Spawn(UnityEngine.Random.Range(minSize, maxSize));
 			}
 		}
 	}
-	void Spawn(float s)
+	void Spawn(float size)
 	{
 		if(waterPool.Count <= 0)
 		{
 			AddToPool();
 		}
 		currentWaterEffectObject = waterPool.Dequeue();
-		Vector3 v = playerPos + UnityEngine.Random.insideUnitSphere * (s * 15);
+		Vector3 v = playerPos + UnityEngine.Random.insideUnitSphere * (size * 15);
 		v.y = 0;
 		currentWaterEffectObject.Place(v);
-		currentWaterEffectObject.life = s * 2f;
-		currentWaterEffectObject.scale = s;
+		currentWaterEffectObject.life = size * 2f;
+		currentWaterEffectObject.scale = size;
 		usedWater.Enqueue(currentWaterEffectObject);
 	}
 }
