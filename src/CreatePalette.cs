@@ -106,7 +106,7 @@ public class CreatePalette : MonoBehaviour
             {
                 // y never reaches height, so norm stays below 1: with 5 colours and height 256,
                 // y=200 gives 3.125, blending colours 3 and 4 by 0.125.
-                float norm = (float)y / (float)palette.height;
+                float norm = (float)y / palette.height;
                 palette.SetPixel(x, y, InterpolateColorList(norm));
             }
         }

@@ -36,7 +36,7 @@ public class LauncherScript : MonoBehaviour
         Screen.SetResolution((int)launcherResolution.x, (int)launcherResolution.y, false);
 
         // With no saved values, the default is fullscreen at the current desktop resolution.
-        fullscreen = PlayerPrefs.GetInt("Fullscreen", 1) > 0 ? true : false;
+        fullscreen = PlayerPrefs.GetInt("Fullscreen", 1) > 0;
         defaultResolution.width = PlayerPrefs.GetInt("ResolutionWidth", Screen.currentResolution.width);
         defaultResolution.height = PlayerPrefs.GetInt("ResolutionHeight", Screen.currentResolution.height);
 

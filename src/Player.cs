@@ -328,7 +328,7 @@ public class Player : MonoBehaviour
             // than 1, so standing still or crouching never lifts the body. The sphere is cast down
             // from stepHeight above a point ahead of the player, at most stepDistance along the
             // move direction.
-            if (ceilingHeight > 2f && accel.magnitude > 1f && Physics.SphereCast(transform.position + checkStepPosition + (Vector3.ClampMagnitude(accel, stepDistance)), stepRadius, Vector3.down, out rayHit, stepHeight, (int)stepLayerMask))
+            if (ceilingHeight > 2f && accel.magnitude > 1f && Physics.SphereCast(transform.position + checkStepPosition + (Vector3.ClampMagnitude(accel, stepDistance)), stepRadius, Vector3.down, out rayHit, stepHeight, stepLayerMask))
             {
                 // A hit above the feet counts as a step; a hit at or below foot level is ordinary
                 // floor and is ignored.
@@ -408,8 +408,6 @@ public class Player : MonoBehaviour
         //Smooth our input
         moveVertical = Mathf.Lerp(vertical, moveVertical, inputSmoothing);
         moveHorizontal = Mathf.Lerp(horizontal, moveHorizontal, inputSmoothing);
-
-        return;
     }
 
     private bool CheckJump()
@@ -445,8 +443,6 @@ public class Player : MonoBehaviour
         lookHorizontal += mouseInputSmoothed.x;
 
         lookVertical = Mathf.Clamp(lookVertical + mouseInputSmoothed.y, -verticalLookLimit, verticalLookLimit);
-
-        return;
     }
     public void CalculateHeadRotation()
     {
@@ -489,7 +485,7 @@ public class Player : MonoBehaviour
     {
         //Head
         float headClearance = maxHeight;
-        if (Physics.SphereCast(transform.position + (Vector3.up * crouchCheckRadius * 1.1f), crouchCheckRadius, Vector3.up, out rayHit, maxHeight, (int)ceilingLayerMask))
+        if (Physics.SphereCast(transform.position + (Vector3.up * crouchCheckRadius * 1.1f), crouchCheckRadius, Vector3.up, out rayHit, maxHeight, ceilingLayerMask))
         {
             // The sphere starts crouchCheckRadius*1.1 above the feet, so the free height is the
             // hit distance plus the sphere diameter, which roughly gives the height of the
@@ -500,7 +496,7 @@ public class Player : MonoBehaviour
 
         //Body
         float armsHeight = maxHeight;
-        if (Physics.Raycast(transform.position + (Vector3.up * 0.5f), Vector3.up, out rayHit, maxHeight, (int)ceilingLayerMask))
+        if (Physics.Raycast(transform.position + (Vector3.up * 0.5f), Vector3.up, out rayHit, maxHeight, ceilingLayerMask))
         {
             armsHeight = rayHit.distance + 0.5f;
         }
@@ -523,7 +519,7 @@ public class Player : MonoBehaviour
 
         // The cast reaches farther the faster the player moves. A hit switches to slowAcceleration
         // so the player does not keep ramming walls.
-        if (Physics.SphereCast(ray, 0.4f, horizontalVelocity.magnitude * forwardCheckModifier, (int)forwardCheckLayerMask))
+        if (Physics.SphereCast(ray, 0.4f, horizontalVelocity.magnitude * forwardCheckModifier, forwardCheckLayerMask))
         {
             currentTargetAcceleration = slowAcceleration;
         }
@@ -542,7 +538,7 @@ public class Player : MonoBehaviour
         ray.origin = transform.position + Vector3.up;
 
 
-        if (Physics.SphereCast(ray, playerCapsuleCollider.radius * 0.9f, out rayHit, currentCheckGroundedDistance, (int)checkGroundedLayerMask))
+        if (Physics.SphereCast(ray, playerCapsuleCollider.radius * 0.9f, out rayHit, currentCheckGroundedDistance, checkGroundedLayerMask))
         {
             footstepSurface = 0;
             // TryGetValue writes 0 on a miss, so an unregistered collider counts as indoor surface
@@ -610,7 +606,7 @@ public class Player : MonoBehaviour
         // This second ray is cast only to refresh rayHit with the true ground normal, which
         // CalculateHeadRotation uses to tilt movement along slopes. It has to stay the last cast
         // before that method reads it.
-        Physics.Raycast(ray, out rayHit, currentCheckGroundedDistance * 2, (int)checkGroundedLayerMask);
+        Physics.Raycast(ray, out rayHit, currentCheckGroundedDistance * 2, checkGroundedLayerMask);
     }
 
     private void DoHeadBob()

@@ -93,7 +93,7 @@ public class Pooler : MonoBehaviour
             //  fill it with thingTypes
             for (int j = 0; j < sceneThingPoolSize; j++)
             {
-                currentPrefab = Instantiate(instance.sceneThingPrefabs[i], poolPosition, Quaternion.identity) as GameObject;
+                currentPrefab = Instantiate(sceneThingPrefabs[i], poolPosition, Quaternion.identity) as GameObject;
                 currentSceneThing = currentPrefab.GetComponent<SceneThing>();
                 currentSceneThing.poolIndex = i;
                 
@@ -111,7 +111,7 @@ public class Pooler : MonoBehaviour
             //  fill it with thingTypes
             for (int j = 0; j < numInsideAndOutTexs; j++)
             {
-                currentPrefab = Instantiate(instance.sceneThingTextPrefabs[i], poolPosition, Quaternion.identity) as GameObject;
+                currentPrefab = Instantiate(sceneThingTextPrefabs[i], poolPosition, Quaternion.identity) as GameObject;
                 currentSceneThing = currentPrefab.GetComponent<SceneThing>();
                 currentSceneThing.poolIndex = i;
 

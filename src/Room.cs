@@ -150,7 +150,7 @@ public class Room : MonoBehaviour {
 	public int numberOfFloors;
 
 	void Awake () {
-		this.enabled = false;
+		enabled = false;
 
         // Each room offset is this room's door sample point minus the neighbour's matching door
         // point, so both rooms sample the same noise spot for their shared door. Needs
@@ -256,7 +256,7 @@ public class Room : MonoBehaviour {
 
 		// Target and goal are set equal, so the first FixedUpdate picks a fresh light goal at
 		// once.
-		skyLightDirectionTarget = skyLightDirectionTargetTarget = skyLightDirectionTargetTarget;
+		skyLightDirectionTarget = skyLightDirectionTargetTarget;
 
 	}
 
@@ -640,7 +640,7 @@ public class Room : MonoBehaviour {
 		for (int i = 0; i < 8; i++) {
 			// Active neighbours are kept, since one may be the room the player now stands in.
 			// Every other neighbour goes back to the pool and this side's portal loses its target.
-			if (connectedRooms[i] != null && connectedRooms[i].isActiveRoom == false) {
+			if (connectedRooms[i] != null && !connectedRooms[i].isActiveRoom) {
 				connectedRooms[i].ReturnPortalsAndClearRoom();
 				connectedRooms[i] = null;
 				// Assumes a portal is set in every slot that has a neighbour. An empty slot here

@@ -1810,7 +1810,7 @@ public class RoomGenerator : MonoBehaviour
         RoomBeingGenerated.skyMaterial.SetFloat("_Palette", roomRand.nextValue);
         RoomBeingGenerated.skyMaterial.SetFloat("_Palette2", roomRand.nextValue);
 
-        col = shiftCol((ColorHSL)col);
+        col = shiftCol(col);
         RoomBeingGenerated.waterMaterial.SetColor("_SkyColor", col);
         RoomBeingGenerated.skyMaterial.SetColor("_SkyColor", col);
         RoomBeingGenerated.terrainMaterial.SetColor("_SkyColor", col);
@@ -1837,29 +1837,29 @@ public class RoomGenerator : MonoBehaviour
 
         for (int floor = 0; floor < numberOfFloors; floor++)
         {
-            col = shiftCol((ColorHSL)col);
+            col = shiftCol(col);
             RoomBeingGenerated.trimMaterials[floor].SetColor("_Color1", col);
-            col = shiftCol((ColorHSL)col);
+            col = shiftCol(col);
             RoomBeingGenerated.trimMaterials[floor].SetColor("_Color2", col);
 
-            col = shiftCol((ColorHSL)col);
+            col = shiftCol(col);
             RoomBeingGenerated.floorMaterials[floor].SetColor("_Color1", col);
-            col = shiftColSmall((ColorHSL)col);
+            col = shiftColSmall(col);
             RoomBeingGenerated.floorMaterials[floor].SetColor("_Color2", col);
-            col = shiftCol((ColorHSL)col);
+            col = shiftCol(col);
             RoomBeingGenerated.floorMaterials[floor].SetColor("_Fog", col);
 
-            col = shiftCol((ColorHSL)col);
+            col = shiftCol(col);
             RoomBeingGenerated.ceilingMaterials[floor].SetColor("_Color1", col);
-            col = shiftColSmall((ColorHSL)col);
+            col = shiftColSmall(col);
             RoomBeingGenerated.ceilingMaterials[floor].SetColor("_Color2", col);
-            col = shiftCol((ColorHSL)col);
+            col = shiftCol(col);
             RoomBeingGenerated.ceilingMaterials[floor].SetColor("_Fog", col);
 
             RoomBeingGenerated.wallMaterials[floor].SetFloat("_Palette1", roomRand.nextValue);
             RoomBeingGenerated.wallMaterials[floor].SetFloat("_Palette2", roomRand.nextValue);
             RoomBeingGenerated.wallMaterials[floor].SetFloat("_Palette3", roomRand.nextValue);
-            col = shiftCol((ColorHSL)col);
+            col = shiftCol(col);
             RoomBeingGenerated.wallMaterials[floor].SetColor("_Fog", col);
             RoomBeingGenerated.wallMaterials[floor].SetFloat("_Tiling", roomRand.Range(5, 8));
             
@@ -1898,7 +1898,7 @@ public class RoomGenerator : MonoBehaviour
     /// </summary>
     public Color RandomColor()
     {
-        ColorHSL c = (ColorHSL)Color.black;
+        ColorHSL c = Color.black;
         if (roomRand.nextValue < monochromeChance)
         {
             c.h = roomRand.nextValue;
@@ -1913,7 +1913,7 @@ public class RoomGenerator : MonoBehaviour
         }
         
 
-        return (Color)c;
+        return c;
     }
 
     /// <summary>
@@ -1943,7 +1943,7 @@ public class RoomGenerator : MonoBehaviour
             }
         }
         
-        return (Color)c;
+        return c;
     }
 
     public Color shiftColSmall(ColorHSL c)
@@ -1952,7 +1952,7 @@ public class RoomGenerator : MonoBehaviour
         c.h = roomRand.nextBool ? c.h + roomRand.Range(0.05f, 0.1f) : c.h - roomRand.Range(0.05f, 0.1f);
         c.s = roomRand.nextBool ? c.s + roomRand.Range(0.05f, 0.1f) : c.s - roomRand.Range(0.05f, 0.1f);
         c.l = roomRand.nextBool ? c.l + roomRand.Range(0.05f, 0.1f) : c.l - roomRand.Range(0.05f, 0.1f);
-        return (Color)c;
+        return c;
     }
 
     /// <summary>
@@ -2175,7 +2175,7 @@ public class RoomGenerator : MonoBehaviour
     /// </summary>
     IEnumerator GenerateTextureTerrain()
     {
-        this.generateHeightmap = heightmapQueue.Dequeue();
+        generateHeightmap = heightmapQueue.Dequeue();
 
         int mapIndex = roomRand.Range(0, heightmapData.Count);
         float scale = roomRand.Range(0.25f, 1.75f);
@@ -2204,7 +2204,7 @@ public class RoomGenerator : MonoBehaviour
     /// </summary>
     IEnumerator GenerateVoronoiNoiseTerrain()
     {
-        this.generateHeightmap = heightmapQueue.Dequeue();
+        generateHeightmap = heightmapQueue.Dequeue();
         Vector2 noiseStart;
         noiseStart.x = roomRand.Range(-9999, 9999);
         noiseStart.y = roomRand.Range(-9999, 9999);
@@ -2229,7 +2229,7 @@ public class RoomGenerator : MonoBehaviour
 
     IEnumerator GenerateChebychevNoiseTerrain()
     {
-        this.generateHeightmap = heightmapQueue.Dequeue();
+        generateHeightmap = heightmapQueue.Dequeue();
         Vector2 noiseStart;
         noiseStart.x = roomRand.Range(-9999, 9999);
         noiseStart.y = roomRand.Range(-9999, 9999);
@@ -2254,7 +2254,7 @@ public class RoomGenerator : MonoBehaviour
 
     IEnumerator GeneratePerlinNoiseTerrain()
     {
-        this.generateHeightmap = heightmapQueue.Dequeue();
+        generateHeightmap = heightmapQueue.Dequeue();
         Vector2 noiseStart;
         noiseStart.x = roomRand.Range(-9999, 9999);
         noiseStart.y = roomRand.Range(-9999, 9999);
@@ -2275,7 +2275,7 @@ public class RoomGenerator : MonoBehaviour
 
     IEnumerator GenerateManhattanNoiseTerrain()
     {
-        this.generateHeightmap = heightmapQueue.Dequeue();
+        generateHeightmap = heightmapQueue.Dequeue();
         Vector2 noiseStart;
         noiseStart.x = roomRand.Range(-9999, 9999);
         noiseStart.y = roomRand.Range(-9999, 9999);
@@ -2815,14 +2815,12 @@ public class RoomGenerator : MonoBehaviour
 
     Vector3 WorldPositionFromMapCoord(MapCoord m)
     {
-        Vector3 pos = worldMapPositions[roomBeingGeneratedNum, bigMapClamp(m.floor), bigMapClamp(m.x), bigMapClamp(m.y)];
-        return pos;
+        return worldMapPositions[roomBeingGeneratedNum, bigMapClamp(m.floor), bigMapClamp(m.x), bigMapClamp(m.y)];
     }
 
     Vector3 WorldPositionFromMapCoord(int floor, int x, int y)
     {
-        Vector3 pos = worldMapPositions[roomBeingGeneratedNum, bigMapClamp(floor), bigMapClamp(x), bigMapClamp(y)];
-        return pos;
+        return worldMapPositions[roomBeingGeneratedNum, bigMapClamp(floor), bigMapClamp(x), bigMapClamp(y)];
     }
 
     /// <summary>
@@ -2832,8 +2830,7 @@ public class RoomGenerator : MonoBehaviour
     /// </summary>
     void CalculateWorldPositions()
     {
-        float rasterHalf = mapToRoomRatio / 2f;
-        float rasterOffset = rasterHalf * worldSpacing;
+        float rasterOffset = mapToRoomRatioHalf * worldSpacing;
         float floorplanRasterOffset = mapToRoomRatio * worldSpacing;
         for (int roomNum = 0; roomNum < Pooler.rooms.Count; roomNum++)
         {

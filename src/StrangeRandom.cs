@@ -29,7 +29,7 @@ public class StrangeRandom {
 
         //When you add more things to the room that is dependent on the seeds, you must add them here
 
-        Vector3 roomPos = (Vector3)room.roomCoordinates;
+        Vector3 roomPos = room.roomCoordinates;
 
         roomPos.z = -room.roomCoordinates.y;
 

@@ -8,8 +8,6 @@ using System.Collections.Generic;
 /// </summary>
 public class TelevisionRenderer : MonoBehaviour {
 
-    public TelevisionRenderer() { }
-
     static Queue<Camera> televisionCameraQueue = new Queue<Camera>();
 
     static bool isActive;

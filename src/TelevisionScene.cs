@@ -89,7 +89,7 @@ public class TelevisionScene : MonoBehaviour
 			e.audioOffset = channelRandom.NextFloat();
 			// Half the events play backwards, with pitch magnitude between 0.4 and 1.
 			e.audioPitch = (channelRandom.NextDouble() < 0.5) ? channelRandom.Range(0.4f, 1f) : channelRandom.Range(-1f, -0.4f);
-			e.audioLength = channelRandom.Range(Mathf.Min(0.25f, 0.5f), sceneLength);
+			e.audioLength = channelRandom.Range(0.25f, sceneLength);
 			e.audioLoop = e.audioLength;
 			e.audioVolume = 1;
 			e.pitchSeed = (int)Mathf.Lerp(int.MinValue, int.MaxValue, channelRandom.NextFloat());

@@ -46,7 +46,7 @@ public class TextEffectManager : MonoBehaviour
 			if(textBrushes.Count > 0)
 			{
 				t.activeBrushes++;
-				yOffset = (float) i;
+				yOffset = i;
 				currentTextBrush = textBrushes.Dequeue();
 				currentTextBrush.Generate(t);
 			}
