@@ -29,7 +29,7 @@ public class Game : MonoBehaviour
     {
         { KeyCode.W, KeyCode.A, KeyCode.S, KeyCode.D, KeyCode.Space }, //WASD
         { KeyCode.Z, KeyCode.Q, KeyCode.S, KeyCode.D, KeyCode.Space }, //ZQSD
-        { KeyCode.Keypad8, KeyCode.Keypad4, KeyCode.Keypad5, KeyCode.Keypad6, KeyCode.Keypad0 } //ARROWS
+        { KeyCode.Keypad8, KeyCode.Keypad4, KeyCode.Keypad5, KeyCode.Keypad6, KeyCode.Keypad0 } //NUMPAD
     };
 
     private void Awake()

@@ -206,17 +206,17 @@ public class Player : MonoBehaviour
         footsteps = new AudioClip[5][];
         indoor = new bool[5];
 
-        footsteps[0] = indoorSteps;
-        footsteps[1] = plasticSteps;
-        footsteps[2] = earthSteps;
-        footsteps[3] = structureSteps;
-        footsteps[4] = waterSteps;
+        footsteps[surfaceIndexIndoor] = indoorSteps;
+        footsteps[surfaceIndexTelevision] = plasticSteps;
+        footsteps[surfaceIndexEarth] = earthSteps;
+        footsteps[surfaceIndexStructure] = structureSteps;
+        footsteps[surfaceIndexWater] = waterSteps;
 
-        indoor[0] = true;
-        indoor[1] = true;
-        indoor[2] = false;
-        indoor[3] = false;
-        indoor[4] = false;
+        indoor[surfaceIndexIndoor] = true;
+        indoor[surfaceIndexTelevision] = true;
+        indoor[surfaceIndexEarth] = false;
+        indoor[surfaceIndexStructure] = false;
+        indoor[surfaceIndexWater] = false;
 
 
         footstepsAudioSource = GetComponent<AudioSource>();
@@ -545,7 +545,7 @@ public class Player : MonoBehaviour
             // 0. Surface 4 switches the water effect on.
             surfaces.TryGetValue(rayHit.collider, out footstepSurface);
 
-            if(footstepSurface == 4)
+            if(footstepSurface == surfaceIndexWater)
             {
                 WaterEffect.instance.TurnOn();
             }
@@ -677,7 +677,7 @@ public class Player : MonoBehaviour
     }
     private void PlayFootstep()
     {
-        if(footstepSurface == 4)
+        if(footstepSurface == surfaceIndexWater)
         {
             WaterEffect.instance.Footstep();
         }

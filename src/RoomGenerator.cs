@@ -213,7 +213,8 @@ public class RoomGenerator : MonoBehaviour
     /// <summary>
     /// Builds the painting atlas meshes and the normalised heightmap channels, then sizes every
     /// grid. Grid sizes use the inspector numberOfFloors. DefineGeneration later sets
-    /// numberOfFloors to 3-5 per room, so the inspector value must be at least 5.
+    /// numberOfFloors to 3-5 per room, and some reads reach one floor above the top, so the
+    /// inspector value must be at least 6.
     /// </summary>
     void Awake()
     {

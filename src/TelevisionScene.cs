@@ -55,8 +55,8 @@ public class TelevisionScene : MonoBehaviour
 		{
 			hasText = true;
 			phraseIndex = channelRandom.Next(TelevisionGenerator.televisionTextPhrases.Length);
-			// Length scales with the phrase's character count, e.g. 20 characters at 0.3 per unit
-			// gives a 6 second scene.
+			// Length scales with the phrase's word count, e.g. 20 words at 0.3 per word gives a 6
+			// second scene.
 			sceneLength = TelevisionGenerator.televisionTextPhrases[phraseIndex].Length * channelRandom.Range(televisionChannel.minLengthPerWord, televisionChannel.maxLengthPerWord);
 			sceneTextThing = Pooler.GetSceneThingText(channelRandom.Next(Pooler.sceneThingTextNumTypes));
 			// Index 0 is reserved for the text thing; ordinary things start at 1.
